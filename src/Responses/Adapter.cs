@@ -1,0 +1,791 @@
+using ApiSup.Models;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace ApiSup.Responses
+{
+
+    public class Adapter : Target
+    {
+        private Adaptee adaptee = new Adaptee();
+
+        public override async void Request(ModelType modelType, Action<CallbackMessage> callback)
+        {
+            switch (modelType)
+            {
+                case ModelType.IpAddress:
+                    {
+                        CallbackMessage callbackMessage = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            Task<string> strs = null;
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs = task;
+                                return task;
+                            }, 3);
+                            if (strs != null)
+                            {
+                                Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(strs.Result);
+                                if (Target.IpCountryModel != null)
+                                {
+                                    callbackMessage.JsonSuccess = true;
+                                }
+                            }
+                        }
+                        catch (Exception exception)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception.Message), false);
+                        }
+                        callback(callbackMessage);
+                        break;
+                    }
+                case ModelType.Reviver:
+                    {
+                        CallbackMessage callbackMessage1 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            Task<string> strs1 = null;
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs1 = task;
+                                return task;
+                            }, 3);
+                            if (strs1 != null)
+                            {
+                                Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(strs1.Result);
+                                if (Target.ReviverConfiguration != null)
+                                {
+                                    callbackMessage1.JsonSuccess = true;
+                                    this.WriteConfigFile();
+                                }
+                            }
+                            else
+                            {
+                                Target.ReviverConfiguration = Target.ReadReviverConfigFile();
+                            }
+                        }
+                        catch (Exception exception1)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception1.Message), false);
+                        }
+                        if (Target.ReviverConfiguration == null)
+                        {
+                            Target.ReviverConfiguration = Target.ReadReviverConfigFile();
+                        }
+                        if (Target.ReviverConfiguration == null)
+                        {
+                            Target.ReviverConfiguration = new ReviverConfiguration()
+                            {
+                                SoftReset = string.Empty,
+                                Mark = string.Empty,
+                                Key = string.Empty,
+                                IpAddress = string.Empty,
+                                Duration = string.Empty,
+                                ExpirationDate = string.Empty,
+                                CountryCode = string.Empty,
+                                Canceled = string.Empty,
+                                Batch = string.Empty,
+                                ActivationDate = string.Empty
+                            };
+                        }
+                        callback(callbackMessage1);
+                        break;
+                    }
+                case ModelType.LicenseStatus:
+                    {
+                        CallbackMessage callbackMessage2 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            Task<string> strs2 = null;
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs2 = task;
+                                return task;
+                            }, 3);
+                            if (strs2 != null)
+                            {
+                                Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(strs2.Result);
+                                callbackMessage2.JsonSuccess = true;
+                            }
+                        }
+                        catch (Exception exception2)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception2.Message), false);
+                        }
+                        callback(callbackMessage2);
+                        break;
+                    }
+                case ModelType.LabelConfig:
+                    {
+                        base.Request(ModelType.LabelConfig, callback);
+                        CallbackMessage callbackMessage3 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            Task<string> strs3 = null;
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs3 = task;
+                                return task;
+                            }, 3);
+                            if (strs3 != null)
+                            {
+                                Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(strs3.Result);
+                                callbackMessage3.JsonSuccess = true;
+                                Target.SaveConfigParams(Target.LabelConfigurationModel);
+                            }
+                        }
+                        catch (Exception exception3)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception3.Message), false);
+                        }
+                        if (Target.LabelConfigurationModel == null)
+                        {
+                            LabelConfigurationModel labelConfigurationModel = new LabelConfigurationModel();
+                            Target.ReadConfigParams(ref labelConfigurationModel);
+                            Target.LabelConfigurationModel = labelConfigurationModel;
+                        }
+                        callback(callbackMessage3);
+                        break;
+                    }
+                case ModelType.VpnApi:
+                    {
+                        CallbackMessage callbackMessage4 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            Task<string> strs4 = null;
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs4 = task;
+                                return task;
+                            }, 3);
+                            if (strs4 != null)
+                            {
+                                Target.VpnUserNameAndPassword = JsonConvert.DeserializeObject<VpnConfigurationModel>(strs4.Result);
+                                if (Target.VpnUserNameAndPassword != null)
+                                {
+                                    Target.WriteConfigFileVpn();
+                                    callbackMessage4.JsonSuccess = true;
+                                }
+                            }
+                            else
+                            {
+                                Target.VpnUserNameAndPassword = Target.ReadConfigFileVpn();
+                            }
+                        }
+                        catch (Exception exception4)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception4.Message), false);
+                        }
+                        if (Target.VpnUserNameAndPassword == null)
+                        {
+                            Target.VpnUserNameAndPassword = Target.ReadConfigFileVpn();
+                        }
+                        if (Target.VpnUserNameAndPassword == null)
+                        {
+                            Target.VpnUserNameAndPassword = new VpnConfigurationModel()
+                            {
+                                UserName = string.Empty,
+                                Password = string.Empty,
+                                JsonSuccess = false,
+                                Success = false
+                            };
+                        }
+                        callbackMessage4.JsonSuccess = true;
+                        callback(callbackMessage4);
+                        break;
+                    }
+                case ModelType.LicenseStatusPre:
+                    {
+                        break;
+                    }
+                default:
+                    {
+                        return;
+                    }
+            }
+        }
+
+        public override async Task<bool> RequestTaskAsync(Target.ModelType modelType, Action<CallbackMessage> callback)
+        {
+            Task<string> strs;
+            Task<string> item;
+            Task<string> strs1;
+            Task<string> item1;
+            Task<string> strs2;
+            Task<string> strs3;
+            Task<string> strs4;
+            Task<string> strs5;
+            Task<string> strs6;
+            Task<string> strs7;
+            base.RequestTaskAsync(modelType, callback);
+            switch (modelType)
+            {
+                case ModelType.KeyBlack:
+                    {
+                        strs = null;
+                        CallbackMessageAllowed callbackMessageAllowed = new CallbackMessageAllowed()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs = task;
+                                return task;
+                            }, 3);
+                            if (strs != null)
+                            {
+                                Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(strs.Result);
+                                if (Target.IsAllowedWithKey != null)
+                                {
+                                    callbackMessageAllowed.JsonSuccess = true;
+                                    callbackMessageAllowed.KeyBlackVersionValue = Target.IsAllowedWithKey;
+                                }
+                            }
+                        }
+                        catch (Exception exception)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception.Message), false);
+                        }
+                        callback(callbackMessageAllowed);
+                        return (!callbackMessageAllowed.JsonSuccess ? true : Target.IsAllowedWithKey != null && Target.IsAllowedWithKey.Allowed);
+                    }
+                case ModelType.UpdateAllowed:
+                    {
+                        item = null;
+                        CallbackMessageAllowed callbackMessageAllowed1 = new CallbackMessageAllowed()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                item = task;
+                                return task;
+                            }, 3);
+                            if (item != null)
+                            {
+                                Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(item.Result);
+                                if (Target.IsAllowedWithKey != null)
+                                {
+                                    callbackMessageAllowed1.JsonSuccess = true;
+                                    callbackMessageAllowed1.KeyBlackVersionValue = Target.IsAllowedWithKey;
+                                }
+                            }
+                        }
+                        catch (Exception exception1)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception1.Message), false);
+                        }
+                        callback(callbackMessageAllowed1);
+                        return (!callbackMessageAllowed1.JsonSuccess ? true : Target.IsAllowedWithKey != null && Target.IsAllowedWithKey.Allowed);
+                    }
+                case ModelType.IpAddress:
+                    {
+                        strs1 = null;
+                        CallbackMessage callbackMessage = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs1 = task;
+                                return task;
+                            }, 3);
+                            if (strs1 != null)
+                            {
+                                Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(strs1.Result);
+                                if (Target.IpCountryModel != null)
+                                {
+                                    callbackMessage.JsonSuccess = true;
+                                }
+                            }
+                        }
+                        catch (Exception exception2)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception2.Message), false);
+                        }
+                        callback(callbackMessage);
+                        return callbackMessage.JsonSuccess;
+                    }
+                case ModelType.UpdateLink:
+                    {
+                        item1 = null;
+                        CallbackMessage callbackMessage1 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                item1 = task;
+                                return task;
+                            }, 3);
+                            if (item1 != null)
+                            {
+                                Target.UpdateServer = JsonConvert.DeserializeObject<UpdateServerLink>(item1.Result);
+                                if (Target.UpdateServer != null)
+                                {
+                                    callbackMessage1.JsonSuccess = true;
+                                }
+                            }
+                        }
+                        catch (Exception exception3)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception3.Message), false);
+                        }
+                        callback(callbackMessage1);
+                        return callbackMessage1.JsonSuccess;
+                    }
+                case ModelType.LabelConfig:
+                    {
+                        strs2 = null;
+                        CallbackMessage callbackMessage2 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs2 = task;
+                                return task;
+                            }, 5);
+                            if (strs2 != null)
+                            {
+                                Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(strs2.Result);
+                                if (Target.LabelConfigurationModel != null)
+                                {
+                                    callbackMessage2.JsonSuccess = true;
+                                    Target.SaveConfigParams(Target.LabelConfigurationModel);
+                                }
+                            }
+                        }
+                        catch (Exception exception4)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception4.Message), false);
+                        }
+                        if (Target.LabelConfigurationModel == null)
+                        {
+                            LabelConfigurationModel labelConfigurationModel = new LabelConfigurationModel();
+                            Target.ReadConfigParams(ref labelConfigurationModel);
+                            Target.LabelConfigurationModel = labelConfigurationModel;
+                        }
+                        callback(callbackMessage2);
+                        return callbackMessage2.JsonSuccess;
+                    }
+                case ModelType.IpAddressVirtual:
+                    {
+                        strs3 = null;
+                        CallbackMessageIpAddressVirtual callbackMessageIpAddressVirtual = new CallbackMessageIpAddressVirtual()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs3 = task;
+                                return task;
+                            }, 3);
+                            if (strs3 != null)
+                            {
+                                Target.IpCountryModelVirtual = JsonConvert.DeserializeObject<IpCountryModelVirtual>(strs3.Result);
+                                callbackMessageIpAddressVirtual.JsonSuccess = Target.IpCountryModelVirtual != null;
+                                callbackMessageIpAddressVirtual.IpCountryModelVirtualMessage = Target.IpCountryModelVirtual;
+                            }
+                        }
+                        catch (Exception exception5)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception5.Message), false);
+                        }
+                        callback(callbackMessageIpAddressVirtual);
+                        return callbackMessageIpAddressVirtual.JsonSuccess;
+                    }
+                case ModelType.IsRegistered:
+                    {
+                        strs4 = null;
+                        CallbackMessage callbackMessage3 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs4 = task;
+                                return task;
+                            }, 3);
+                            if (strs4 != null)
+                            {
+                                Target.IsRegisteredModel = JsonConvert.DeserializeObject<IsRegisteredModel>(strs4.Result);
+                                Target.IsRegisteredModel.JsonSuccess = (callbackMessage3.JsonSuccess = Target.IsRegisteredModel != null);
+                            }
+                        }
+                        catch (Exception exception6)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception6.Message), false);
+                        }
+                        if (Target.IsRegisteredModel == null)
+                        {
+                            Target.IsRegisteredModel = new IsRegisteredModel();
+                            string registeredKey = Target.RegisteredKey;
+                            Target.IsRegisteredModel.IsRegistered = !string.IsNullOrWhiteSpace(registeredKey);
+                            if (!string.IsNullOrWhiteSpace(registeredKey) && !registeredKey.StartsWith("TRLVL"))
+                            {
+                                Target.IsRegisteredModel.RegistrationLevel = 1;
+                            }
+                            else if (!string.IsNullOrWhiteSpace(registeredKey))
+                            {
+                                try
+                                {
+                                    int num = Convert.ToInt32(registeredKey.Substring(6, 5));
+                                    Target.IsRegisteredModel.RegistrationLevel = num;
+                                }
+                                catch (Exception exception7)
+                                {
+                                    Logger.Write(string.Concat("Exception model IsRegisteredModel == null ", modelType.ToString(), " Exception message: ", exception7.Message), false);
+                                }
+                            }
+                        }
+                        try
+                        {
+                            await this.InnerTask(modelType);
+                        }
+                        catch (Exception exception8)
+                        {
+                            Logger.Write(string.Concat("Exception model InnerTask ", modelType.ToString(), " Exception message: ", exception8.Message), false);
+                        }
+                        callback(callbackMessage3);
+                        return (Target.IsRegisteredModel == null ? false : Target.IsRegisteredModel.IsRegistered);
+                    }
+                case ModelType.IsFirstRun:
+                    {
+                        base.Request(ModelType.IsFirstRun, callback);
+                        strs5 = null;
+                        CallbackMessage callbackMessage4 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs5 = task;
+                                return task;
+                            }, 3);
+                            if (strs5 != null)
+                            {
+                                Target.IsFirstRun = JsonConvert.DeserializeObject<IsFirstRunModel>(strs5.Result);
+                            }
+                        }
+                        catch (Exception exception9)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception9.Message), false);
+                        }
+                        if (Target.IsFirstRun != null && Target.IsFirstRun.Success)
+                        {
+                            callback(callbackMessage4);
+                        }
+                        return (Target.IsFirstRun != null ? Target.IsFirstRun.Success : false);
+                    }
+                case ModelType.UserDetails:
+                    {
+                        strs6 = null;
+                        CallbackMessageUserDetails callbackMessageUserDetail = new CallbackMessageUserDetails()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs6 = task;
+                                return task;
+                            }, 3);
+                            if (strs6 != null)
+                            {
+                                Target.UserDetails = JsonConvert.DeserializeObject<UserDetails>(strs6.Result);
+                                if (Target.UserDetails != null)
+                                {
+                                    callbackMessageUserDetail.UserDetailsMessage = Target.UserDetails;
+                                }
+                            }
+                        }
+                        catch (Exception exception10)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception10.Message), false);
+                        }
+                        if (Target.IsFirstRun != null && Target.IsFirstRun.Success)
+                        {
+                            callback(callbackMessageUserDetail);
+                        }
+                        return (Target.UserDetails != null ? Target.UserDetails.Success : false);
+                    }
+                case ModelType.Reviver:
+                    {
+                        strs7 = null;
+                        CallbackMessage callbackMessage5 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs7 = task;
+                                return task;
+                            }, 3);
+                            if (strs7 != null)
+                            {
+                                Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(strs7.Result);
+                                if (Target.ReviverConfiguration != null)
+                                {
+                                    callbackMessage5.JsonSuccess = true;
+                                    this.WriteConfigFile();
+                                }
+                            }
+                            else
+                            {
+                                Target.ReviverConfiguration = Target.ReadReviverConfigFile();
+                            }
+                        }
+                        catch (Exception exception11)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception11.Message), false);
+                        }
+                        if (Target.ReviverConfiguration == null)
+                        {
+                            Target.ReviverConfiguration = Target.ReadReviverConfigFile();
+                        }
+                        if (Target.ReviverConfiguration == null)
+                        {
+                            Target.ReviverConfiguration = new ReviverConfiguration()
+                            {
+                                SoftReset = string.Empty,
+                                Mark = string.Empty,
+                                Key = string.Empty,
+                                IpAddress = string.Empty,
+                                Duration = string.Empty,
+                                ExpirationDate = string.Empty,
+                                CountryCode = string.Empty,
+                                Canceled = string.Empty,
+                                Batch = string.Empty,
+                                ActivationDate = string.Empty
+                            };
+                        }
+                        callback(callbackMessage5);
+                        break;
+                    }
+                case ModelType.KeyDetails:
+                    {
+                        CallbackMessage callbackMessage6 = new CallbackMessage()
+                        {
+                            ModelType = modelType
+                        };
+                        try
+                        {
+                            Task<string> strs8 = null;
+                            await Adapter.RetryOnFault<string>(() =>
+                            {
+                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
+                                strs8 = task;
+                                return task;
+                            }, 3);
+                            if (strs8 != null)
+                            {
+                                Target.KeyDetailsProperty = JsonConvert.DeserializeObject<List<KeyDetailsModel>>(strs8.Result);
+                                if (Target.KeyDetailsProperty != null)
+                                {
+                                    callbackMessage6.JsonSuccess = true;
+                                }
+                            }
+                        }
+                        catch (Exception exception12)
+                        {
+                            Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception12.Message), false);
+                        }
+                        callback(callbackMessage6);
+                        break;
+                    }
+            }
+            return false;
+        }
+
+        public override async Task<bool> RequestActivate(LicenseActivationUserParams licenseActivationUserParams, Action<CallbackMessageActivation> action)
+        {
+            Task<string> strs;
+            string str;
+            base.RequestActivate(licenseActivationUserParams, action);
+            if (!this.IsOnline)
+            {
+                action(new CallbackMessageActivation()
+                {
+                    JsonSuccess = false
+                });
+                return false;
+            }
+            ModelType modelType = ModelType.ActivateLicense;
+            str = Target.ApiStringFormat(modelType);
+            strs = null;
+            CallbackMessageActivation callbackMessageActivation = new CallbackMessageActivation();
+            try
+            {
+                await Adapter.RetryOnFault<string>(() =>
+                {
+                    Task<string> task = this.adaptee.ActivateRequest(str, Target.CreateLicenseJson());
+                    strs = task;
+                    return task;
+                }, 3);
+                if (strs != null)
+                {
+                    Target.KeyActivateStatusModel = JsonConvert.DeserializeObject<ActivationStatusModel>(strs.Result);
+                    if (Target.KeyActivateStatusModel != null)
+                    {
+                        callbackMessageActivation.KeyActivateModel = Target.KeyActivateStatusModel;
+                        callbackMessageActivation.JsonSuccess = true;
+                        Target.IsRegisteredModel.IsRegistered = Target.KeyActivateStatusModel.Success;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception.Message), false);
+            }
+            await this.InnerTask(modelType);
+            action(callbackMessageActivation);
+            return (!callbackMessageActivation.JsonSuccess || Target.KeyActivateStatusModel == null ? false : Target.KeyActivateStatusModel.Success);
+        }
+
+        public override async Task<string> RequestInstallStats(InstallStatsModel model, Action<CallbackMessage> callback)
+        {
+            Task<string> strs;
+            ModelType modelType = ModelType.InstallStats;
+            string str = Target.ApiStringFormat(modelType);
+            strs = null;
+            CallbackMessage callbackMessage = new CallbackMessage();
+            try
+            {
+                await Adapter.RetryOnFault<string>(() =>
+                {
+                    Task<string> task = this.adaptee.InstallStatsPost(str, model);
+                    strs = task;
+                    return task;
+                }, 3);
+            }
+            catch (Exception exception)
+            {
+                Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception.Message), false);
+            }
+            callback(callbackMessage);
+            if (strs != null)
+            {
+                return strs.Result;
+            }
+            return string.Empty;
+        }
+
+        public override async Task<bool> RequestLicenseStatus(LicenseActivationUserParams licenseActivationUserParams, Action<CallbackLicenseStatus> callback)
+        {
+            Task<string> strs;
+            string str;
+            base.RequestLicenseStatus(licenseActivationUserParams, callback);
+            CallbackLicenseStatus callbackLicenseStatu = new CallbackLicenseStatus();
+            if (!this.CheckKeyFormat(licenseActivationUserParams.License))
+            {
+                callback(callbackLicenseStatu);
+                return (!callbackLicenseStatu.JsonSuccess ? false : callbackLicenseStatu.KeyStatusExMessage.Status == KeyStatusEnumEx.KeyBadFormat);
+            }
+            if (!this.IsOnline)
+            {
+                callback(new CallbackLicenseStatus()
+                {
+                    JsonSuccess = false
+                });
+                return false;
+            }
+            str = this.CreateUrlStringRequest(ModelType.LicenseStatusPre);
+            strs = null;
+            try
+            {
+                await Adapter.RetryOnFault<string>(() =>
+                {
+                    Task<string> task = this.adaptee.SpecificRequest(str);
+                    strs = task;
+                    return task;
+                }, 3);
+                if (strs != null)
+                {
+                    Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(strs.Result);
+                    callbackLicenseStatu.KeyStatusExMessage = Target.KeyStatus;
+                    callbackLicenseStatu.JsonSuccess = true;
+                }
+            }
+            catch (Exception exception)
+            {
+                Logger.Write(string.Concat("Exception RequestLicenseStatus ", ModelType.LicenseStatusPre.ToString(), " Exception message: ", exception.Message), false);
+            }
+            callback(callbackLicenseStatu);
+            return (!callbackLicenseStatu.JsonSuccess ? false : callbackLicenseStatu.KeyStatusExMessage.Status == KeyStatusEnumEx.KeyFree);
+        }
+
+        public static async Task<T> RetryOnFault<T>(Func<Task<T>> function, int maxTries)
+        {
+            for (int i = 0; i < maxTries; i++)
+            {
+                try
+                {
+                    return await function().ConfigureAwait(false);
+                }
+                catch (Exception exception)
+                {
+                    Logger.Write("Exception RetryOnFault " + exception.Message, false);
+                    if (i == maxTries - 1)
+                    {
+                        throw exception;
+                    }
+                    await Task.Delay(200);
+                }
+            }
+            return default(T);
+        }
+    }
+}
