@@ -328,4 +328,25 @@ namespace ApiSup.Models
         public long TimeStamp { get; set; }
 
     }
+
+    /// <summary>
+    /// The body posted to activate a key: the values of LicenseActivationUserParams.
+    /// </summary>
+    public class KeyActivateModel
+    {
+        public string Email { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string License { get; set; }
+    }
+
+    /// <summary>
+    /// The body posted with the install statistics.
+    /// </summary>
+    public class InstallStatsModel
+    {
+        public int LabelId { get; set; }
+        public string Version { get; set; }
+        public string Os { get; set; }
+    }
 }

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -71,7 +72,7 @@ namespace ApiSup.Models
         public static string BackofficeLink { get { return string.Format("{0}/idt{1}/idt{1}_2.php", DomainInfo, LabelId); } }
         public static string BugReportLink { get { return string.Format("{0}/idt{1}/idt{1}b.php", DomainInfo, LabelId); } }
         public static readonly string ExtensionEndpoint = "http://localhost/" + LabelNameNoSpace + "/";
-        public static readonly string DomainInfo = "https://itp.licensing.example";
+        public static readonly string DomainInfo = ConfigurationManager.AppSettings["DomainInfo"] ?? "https://itp.licensing.example";
         public static string VpnLink
         {
             get { return string.Format("{0}/{1}/", DomainInfo, "vpnapi"); }

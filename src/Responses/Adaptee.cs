@@ -39,7 +39,7 @@ namespace ApiSup.Responses
                     // either way it is rethrown to the caller.
                     if (a.InnerException != null)
                     {
-                        Logger.Write(method: "SpecificRequest GetStringAsync HttpRequestException: " + a.Message + " InnerException: " + a.InnerException.Message, console: false);
+                        Logger.Write("SpecificRequest GetStringAsync HttpRequestException: " + a.Message + " InnerException: " + a.InnerException.Message, false);
                     }
 
                     throw a;
@@ -48,13 +48,13 @@ namespace ApiSup.Responses
                 {
                     // On this framework a timeout surfaces as a TaskCanceledException once the 20
                     // seconds set above run out.
-                    Logger.Write(method: "SpecificRequest GetStringAsync TaskCanceledException: " + e.Message + " StackTrace: " + e.StackTrace, console: false);
+                    Logger.Write("SpecificRequest GetStringAsync TaskCanceledException: " + e.Message + " StackTrace: " + e.StackTrace, false);
 
                     throw e;
                 }
                 catch (Exception a)
                 {
-                    Logger.Write(method: "SpecificRequest GetStringAsync Exception: " + a.Message + " StackTrace: " + a.StackTrace, console: false);
+                    Logger.Write("SpecificRequest GetStringAsync Exception: " + a.Message + " StackTrace: " + a.StackTrace, false);
 
                     throw a;
                 }

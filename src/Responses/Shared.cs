@@ -1,4 +1,4 @@
-using Target;
+using static ApiSup.Responses.Target;
 using ApiSup.Models;
 
 namespace ApiSup.Responses
