@@ -716,7 +716,7 @@ namespace ApiSup.Responses
                 Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception.Message), false);
             }
             callback(callbackMessage);
-            if (strs != null)
+            if (strs != null && strs.Status == TaskStatus.RanToCompletion)
             {
                 return strs.Result;
             }
