@@ -145,7 +145,7 @@ namespace ApiSup.Responses
                 RegisteredKey = KeyActivateStatusModel.Key ?? _licenseActivationUserParams.License;
             }
 
-            return Task.FromResult(true);
+            return Task.CompletedTask;
         }
 
         public static KeyActivateModel CreateLicenseJson()
