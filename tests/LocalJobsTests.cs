@@ -57,7 +57,7 @@ namespace ApiSup.Tests
         [Fact]
         public void UpdateServerSuffixFollowsCustom1()
         {
-            var key = string.Format("HKEY_CURRENT_USER\\Software\\{0}\\{1}", LabelSetup.CompanyName, LabelSetup.LabelName);
+            var key = LabelSetup.RegistryKeyName;
             try
             {
                 Assert.Equal(LabelSetup.ServerSuffixRegular, LabelSetup.UpdateServerSuffix());

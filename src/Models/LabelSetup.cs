@@ -49,9 +49,14 @@ namespace ApiSup.Models
             return string.Format(ServerSuffixMarkovi, custom1);
         }
 
+        /// <summary>
+        /// The registry key that holds Custom1 and the registered key.
+        /// </summary>
+        public static readonly string RegistryKeyName = string.Format("HKEY_CURRENT_USER\\Software\\{0}\\{1}", CompanyName, LabelName);
+
         public static int? GetCustom1Key()
         {
-            var custom1 = Registry.GetValue(string.Format("HKEY_CURRENT_USER\\Software\\{0}\\{1}", CompanyName, LabelName), "Custom1", null);
+            var custom1 = Registry.GetValue(RegistryKeyName, "Custom1", null);
             return custom1 == null ? (int?) null : Convert.ToInt32(custom1);
 
         }

@@ -34,8 +34,6 @@ namespace ApiSup.Responses
             InstallStats
         }
 
-        private static readonly string RegistryKeyName = string.Format("HKEY_CURRENT_USER\\Software\\{0}\\{1}", LabelSetup.CompanyName, LabelSetup.LabelName);
-
         /// <summary>
         /// The parameters of the last activation or licence status request.
         /// </summary>
@@ -60,8 +58,8 @@ namespace ApiSup.Responses
         /// </summary>
         public static string RegisteredKey
         {
-            get { return Registry.GetValue(RegistryKeyName, "RegisteredKey", null) as string; }
-            private set { Registry.SetValue(RegistryKeyName, "RegisteredKey", value); }
+            get { return Registry.GetValue(LabelSetup.RegistryKeyName, "RegisteredKey", null) as string; }
+            private set { Registry.SetValue(LabelSetup.RegistryKeyName, "RegisteredKey", value); }
         }
 
         /// <summary>
