@@ -40,7 +40,7 @@ namespace ApiSup.Tests
             Assert.True(Logger.Open(log));
             Logger.Write("plain line");
             Logger.Write(new InvalidOperationException("boom"));
-            Logger.Write("ignored", new[] { "-a", "-b" });
+            Logger.Write("Program started", new[] { "-a", "-b" });
             Logger.Write("message", "description");
             Logger.Write("File.cs", 42, "text", "exception message");
             Logger.Close();

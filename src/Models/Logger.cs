@@ -96,6 +96,7 @@ namespace ApiSup.Models
                 argsStrBuilder.Length -= 2;
             else
                 argsStrBuilder.Append("None");
+            Write(message, noTimeStamp);
             Write(argsStrBuilder.ToString(), noTimeStamp);
         }
 

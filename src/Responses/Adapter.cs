@@ -213,7 +213,6 @@ namespace ApiSup.Responses
                                 Success = false
                             };
                         }
-                        callbackMessage4.JsonSuccess = true;
                         callback(callbackMessage4);
                         break;
                     }
@@ -553,7 +552,7 @@ namespace ApiSup.Responses
                         {
                             Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception10.Message), false);
                         }
-                        if (Target.IsFirstRun != null && Target.IsFirstRun.Success)
+                        if (Target.UserDetails != null && Target.UserDetails.Success)
                         {
                             callback(callbackMessageUserDetail);
                         }
