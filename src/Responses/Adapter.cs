@@ -24,12 +24,7 @@ namespace ApiSup.Responses
                         try
                         {
                             Task<string> strs = null;
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs != null)
                             {
                                 Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(strs.Result);
@@ -55,12 +50,7 @@ namespace ApiSup.Responses
                         try
                         {
                             Task<string> strs1 = null;
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs1 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs1 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs1 != null)
                             {
                                 Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(strs1.Result);
@@ -111,12 +101,7 @@ namespace ApiSup.Responses
                         try
                         {
                             Task<string> strs2 = null;
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs2 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs2 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs2 != null)
                             {
                                 Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(strs2.Result);
@@ -140,12 +125,7 @@ namespace ApiSup.Responses
                         try
                         {
                             Task<string> strs3 = null;
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs3 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs3 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs3 != null)
                             {
                                 Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(strs3.Result);
@@ -175,12 +155,7 @@ namespace ApiSup.Responses
                         try
                         {
                             Task<string> strs4 = null;
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs4 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs4 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs4 != null)
                             {
                                 Target.VpnUserNameAndPassword = JsonConvert.DeserializeObject<VpnConfigurationModel>(strs4.Result);
@@ -229,34 +204,19 @@ namespace ApiSup.Responses
 
         public override async Task<bool> RequestTaskAsync(Target.ModelType modelType, Action<CallbackMessage> callback)
         {
-            Task<string> strs;
-            Task<string> item;
-            Task<string> strs1;
-            Task<string> item1;
-            Task<string> strs2;
-            Task<string> strs3;
-            Task<string> strs4;
-            Task<string> strs5;
-            Task<string> strs6;
-            Task<string> strs7;
             base.RequestTaskAsync(modelType, callback);
             switch (modelType)
             {
                 case ModelType.KeyBlack:
                     {
-                        strs = null;
+                        Task<string> strs = null;
                         CallbackMessageAllowed callbackMessageAllowed = new CallbackMessageAllowed()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs != null)
                             {
                                 Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(strs.Result);
@@ -276,19 +236,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.UpdateAllowed:
                     {
-                        item = null;
+                        Task<string> item = null;
                         CallbackMessageAllowed callbackMessageAllowed1 = new CallbackMessageAllowed()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                item = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => item = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (item != null)
                             {
                                 Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(item.Result);
@@ -308,19 +263,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.IpAddress:
                     {
-                        strs1 = null;
+                        Task<string> strs1 = null;
                         CallbackMessage callbackMessage = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs1 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs1 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs1 != null)
                             {
                                 Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(strs1.Result);
@@ -339,19 +289,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.UpdateLink:
                     {
-                        item1 = null;
+                        Task<string> item1 = null;
                         CallbackMessage callbackMessage1 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                item1 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => item1 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (item1 != null)
                             {
                                 Target.UpdateServer = JsonConvert.DeserializeObject<UpdateServerLink>(item1.Result);
@@ -370,19 +315,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.LabelConfig:
                     {
-                        strs2 = null;
+                        Task<string> strs2 = null;
                         CallbackMessage callbackMessage2 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs2 = task;
-                                return task;
-                            }, 5);
+                            await RetryOnFault(() => strs2 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 5);
                             if (strs2 != null)
                             {
                                 Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(strs2.Result);
@@ -408,19 +348,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.IpAddressVirtual:
                     {
-                        strs3 = null;
+                        Task<string> strs3 = null;
                         CallbackMessageIpAddressVirtual callbackMessageIpAddressVirtual = new CallbackMessageIpAddressVirtual()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs3 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs3 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs3 != null)
                             {
                                 Target.IpCountryModelVirtual = JsonConvert.DeserializeObject<IpCountryModelVirtual>(strs3.Result);
@@ -437,19 +372,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.IsRegistered:
                     {
-                        strs4 = null;
+                        Task<string> strs4 = null;
                         CallbackMessage callbackMessage3 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs4 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs4 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs4 != null)
                             {
                                 Target.IsRegisteredModel = JsonConvert.DeserializeObject<IsRegisteredModel>(strs4.Result);
@@ -496,19 +426,14 @@ namespace ApiSup.Responses
                 case ModelType.IsFirstRun:
                     {
                         base.Request(ModelType.IsFirstRun, callback);
-                        strs5 = null;
+                        Task<string> strs5 = null;
                         CallbackMessage callbackMessage4 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs5 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs5 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs5 != null)
                             {
                                 Target.IsFirstRun = JsonConvert.DeserializeObject<IsFirstRunModel>(strs5.Result);
@@ -526,19 +451,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.UserDetails:
                     {
-                        strs6 = null;
+                        Task<string> strs6 = null;
                         CallbackMessageUserDetails callbackMessageUserDetail = new CallbackMessageUserDetails()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs6 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs6 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs6 != null)
                             {
                                 Target.UserDetails = JsonConvert.DeserializeObject<UserDetails>(strs6.Result);
@@ -560,19 +480,14 @@ namespace ApiSup.Responses
                     }
                 case ModelType.Reviver:
                     {
-                        strs7 = null;
+                        Task<string> strs7 = null;
                         CallbackMessage callbackMessage5 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs7 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs7 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs7 != null)
                             {
                                 Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(strs7.Result);
@@ -623,12 +538,7 @@ namespace ApiSup.Responses
                         try
                         {
                             Task<string> strs8 = null;
-                            await Adapter.RetryOnFault<string>(() =>
-                            {
-                                Task<string> task = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType));
-                                strs8 = task;
-                                return task;
-                            }, 3);
+                            await RetryOnFault(() => strs8 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
                             if (strs8 != null)
                             {
                                 Target.KeyDetailsProperty = JsonConvert.DeserializeObject<List<KeyDetailsModel>>(strs8.Result);
@@ -651,8 +561,6 @@ namespace ApiSup.Responses
 
         public override async Task<bool> RequestActivate(LicenseActivationUserParams licenseActivationUserParams, Action<CallbackMessageActivation> action)
         {
-            Task<string> strs;
-            string str;
             base.RequestActivate(licenseActivationUserParams, action);
             if (!this.IsOnline)
             {
@@ -663,17 +571,12 @@ namespace ApiSup.Responses
                 return false;
             }
             ModelType modelType = ModelType.ActivateLicense;
-            str = Target.ApiStringFormat(modelType);
-            strs = null;
+            string str = Target.ApiStringFormat(modelType);
+            Task<string> strs = null;
             CallbackMessageActivation callbackMessageActivation = new CallbackMessageActivation();
             try
             {
-                await Adapter.RetryOnFault<string>(() =>
-                {
-                    Task<string> task = this.adaptee.ActivateRequest(str, Target.CreateLicenseJson());
-                    strs = task;
-                    return task;
-                }, 3);
+                await RetryOnFault(() => strs = this.adaptee.ActivateRequest(str, Target.CreateLicenseJson()), 3);
                 if (strs != null)
                 {
                     Target.KeyActivateStatusModel = JsonConvert.DeserializeObject<ActivationStatusModel>(strs.Result);
@@ -696,19 +599,13 @@ namespace ApiSup.Responses
 
         public override async Task<string> RequestInstallStats(InstallStatsModel model, Action<CallbackMessage> callback)
         {
-            Task<string> strs;
             ModelType modelType = ModelType.InstallStats;
             string str = Target.ApiStringFormat(modelType);
-            strs = null;
+            Task<string> strs = null;
             CallbackMessage callbackMessage = new CallbackMessage();
             try
             {
-                await Adapter.RetryOnFault<string>(() =>
-                {
-                    Task<string> task = this.adaptee.InstallStatsPost(str, model);
-                    strs = task;
-                    return task;
-                }, 3);
+                await RetryOnFault(() => strs = this.adaptee.InstallStatsPost(str, model), 3);
             }
             catch (Exception exception)
             {
@@ -724,8 +621,6 @@ namespace ApiSup.Responses
 
         public override async Task<bool> RequestLicenseStatus(LicenseActivationUserParams licenseActivationUserParams, Action<CallbackLicenseStatus> callback)
         {
-            Task<string> strs;
-            string str;
             base.RequestLicenseStatus(licenseActivationUserParams, callback);
             CallbackLicenseStatus callbackLicenseStatu = new CallbackLicenseStatus();
             if (!this.CheckKeyFormat(licenseActivationUserParams.License))
@@ -741,16 +636,11 @@ namespace ApiSup.Responses
                 });
                 return false;
             }
-            str = this.CreateUrlStringRequest(ModelType.LicenseStatusPre);
-            strs = null;
+            string str = this.CreateUrlStringRequest(ModelType.LicenseStatusPre);
+            Task<string> strs = null;
             try
             {
-                await Adapter.RetryOnFault<string>(() =>
-                {
-                    Task<string> task = this.adaptee.SpecificRequest(str);
-                    strs = task;
-                    return task;
-                }, 3);
+                await RetryOnFault(() => strs = this.adaptee.SpecificRequest(str), 3);
                 if (strs != null)
                 {
                     Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(strs.Result);
