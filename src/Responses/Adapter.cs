@@ -23,11 +23,11 @@ namespace ApiSup.Responses
                         };
                         try
                         {
-                            Task<string> strs = null;
-                            await RetryOnFault(() => strs = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs != null)
+                            Task<string> response = null;
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(strs.Result);
+                                Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(response.Result);
                                 if (Target.IpCountryModel != null)
                                 {
                                     callbackMessage.JsonSuccess = true;
@@ -49,11 +49,11 @@ namespace ApiSup.Responses
                         };
                         try
                         {
-                            Task<string> strs1 = null;
-                            await RetryOnFault(() => strs1 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs1 != null)
+                            Task<string> response = null;
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(strs1.Result);
+                                Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(response.Result);
                                 if (Target.ReviverConfiguration != null)
                                 {
                                     callbackMessage1.JsonSuccess = true;
@@ -100,11 +100,11 @@ namespace ApiSup.Responses
                         };
                         try
                         {
-                            Task<string> strs2 = null;
-                            await RetryOnFault(() => strs2 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs2 != null)
+                            Task<string> response = null;
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(strs2.Result);
+                                Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(response.Result);
                                 callbackMessage2.JsonSuccess = true;
                             }
                         }
@@ -124,11 +124,11 @@ namespace ApiSup.Responses
                         };
                         try
                         {
-                            Task<string> strs3 = null;
-                            await RetryOnFault(() => strs3 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs3 != null)
+                            Task<string> response = null;
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(strs3.Result);
+                                Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(response.Result);
                                 callbackMessage3.JsonSuccess = true;
                                 Target.SaveConfigParams(Target.LabelConfigurationModel);
                             }
@@ -154,11 +154,11 @@ namespace ApiSup.Responses
                         };
                         try
                         {
-                            Task<string> strs4 = null;
-                            await RetryOnFault(() => strs4 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs4 != null)
+                            Task<string> response = null;
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.VpnUserNameAndPassword = JsonConvert.DeserializeObject<VpnConfigurationModel>(strs4.Result);
+                                Target.VpnUserNameAndPassword = JsonConvert.DeserializeObject<VpnConfigurationModel>(response.Result);
                                 if (Target.VpnUserNameAndPassword != null)
                                 {
                                     Target.WriteConfigFileVpn();
@@ -209,17 +209,17 @@ namespace ApiSup.Responses
             {
                 case ModelType.KeyBlack:
                     {
-                        Task<string> strs = null;
+                        Task<string> response = null;
                         CallbackMessageAllowed callbackMessageAllowed = new CallbackMessageAllowed()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(strs.Result);
+                                Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(response.Result);
                                 if (Target.IsAllowedWithKey != null)
                                 {
                                     callbackMessageAllowed.JsonSuccess = true;
@@ -236,17 +236,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.UpdateAllowed:
                     {
-                        Task<string> item = null;
+                        Task<string> response = null;
                         CallbackMessageAllowed callbackMessageAllowed1 = new CallbackMessageAllowed()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => item = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (item != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(item.Result);
+                                Target.IsAllowedWithKey = JsonConvert.DeserializeObject<KeyBlackVersion>(response.Result);
                                 if (Target.IsAllowedWithKey != null)
                                 {
                                     callbackMessageAllowed1.JsonSuccess = true;
@@ -263,17 +263,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.IpAddress:
                     {
-                        Task<string> strs1 = null;
+                        Task<string> response = null;
                         CallbackMessage callbackMessage = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs1 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs1 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(strs1.Result);
+                                Target.IpCountryModel = JsonConvert.DeserializeObject<IpCountryModel>(response.Result);
                                 if (Target.IpCountryModel != null)
                                 {
                                     callbackMessage.JsonSuccess = true;
@@ -289,17 +289,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.UpdateLink:
                     {
-                        Task<string> item1 = null;
+                        Task<string> response = null;
                         CallbackMessage callbackMessage1 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => item1 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (item1 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.UpdateServer = JsonConvert.DeserializeObject<UpdateServerLink>(item1.Result);
+                                Target.UpdateServer = JsonConvert.DeserializeObject<UpdateServerLink>(response.Result);
                                 if (Target.UpdateServer != null)
                                 {
                                     callbackMessage1.JsonSuccess = true;
@@ -315,17 +315,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.LabelConfig:
                     {
-                        Task<string> strs2 = null;
+                        Task<string> response = null;
                         CallbackMessage callbackMessage2 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs2 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 5);
-                            if (strs2 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 5);
+                            if (response != null)
                             {
-                                Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(strs2.Result);
+                                Target.LabelConfigurationModel = JsonConvert.DeserializeObject<LabelConfigurationModel>(response.Result);
                                 if (Target.LabelConfigurationModel != null)
                                 {
                                     callbackMessage2.JsonSuccess = true;
@@ -348,17 +348,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.IpAddressVirtual:
                     {
-                        Task<string> strs3 = null;
+                        Task<string> response = null;
                         CallbackMessageIpAddressVirtual callbackMessageIpAddressVirtual = new CallbackMessageIpAddressVirtual()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs3 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs3 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.IpCountryModelVirtual = JsonConvert.DeserializeObject<IpCountryModelVirtual>(strs3.Result);
+                                Target.IpCountryModelVirtual = JsonConvert.DeserializeObject<IpCountryModelVirtual>(response.Result);
                                 callbackMessageIpAddressVirtual.JsonSuccess = Target.IpCountryModelVirtual != null;
                                 callbackMessageIpAddressVirtual.IpCountryModelVirtualMessage = Target.IpCountryModelVirtual;
                             }
@@ -372,17 +372,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.IsRegistered:
                     {
-                        Task<string> strs4 = null;
+                        Task<string> response = null;
                         CallbackMessage callbackMessage3 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs4 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs4 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.IsRegisteredModel = JsonConvert.DeserializeObject<IsRegisteredModel>(strs4.Result);
+                                Target.IsRegisteredModel = JsonConvert.DeserializeObject<IsRegisteredModel>(response.Result);
                                 Target.IsRegisteredModel.JsonSuccess = (callbackMessage3.JsonSuccess = Target.IsRegisteredModel != null);
                             }
                         }
@@ -426,17 +426,17 @@ namespace ApiSup.Responses
                 case ModelType.IsFirstRun:
                     {
                         base.Request(ModelType.IsFirstRun, callback);
-                        Task<string> strs5 = null;
+                        Task<string> response = null;
                         CallbackMessage callbackMessage4 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs5 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs5 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.IsFirstRun = JsonConvert.DeserializeObject<IsFirstRunModel>(strs5.Result);
+                                Target.IsFirstRun = JsonConvert.DeserializeObject<IsFirstRunModel>(response.Result);
                             }
                         }
                         catch (Exception exception9)
@@ -451,17 +451,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.UserDetails:
                     {
-                        Task<string> strs6 = null;
+                        Task<string> response = null;
                         CallbackMessageUserDetails callbackMessageUserDetail = new CallbackMessageUserDetails()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs6 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs6 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.UserDetails = JsonConvert.DeserializeObject<UserDetails>(strs6.Result);
+                                Target.UserDetails = JsonConvert.DeserializeObject<UserDetails>(response.Result);
                                 if (Target.UserDetails != null)
                                 {
                                     callbackMessageUserDetail.UserDetailsMessage = Target.UserDetails;
@@ -480,17 +480,17 @@ namespace ApiSup.Responses
                     }
                 case ModelType.Reviver:
                     {
-                        Task<string> strs7 = null;
+                        Task<string> response = null;
                         CallbackMessage callbackMessage5 = new CallbackMessage()
                         {
                             ModelType = modelType
                         };
                         try
                         {
-                            await RetryOnFault(() => strs7 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs7 != null)
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(strs7.Result);
+                                Target.ReviverConfiguration = JsonConvert.DeserializeObject<ReviverConfiguration>(response.Result);
                                 if (Target.ReviverConfiguration != null)
                                 {
                                     callbackMessage5.JsonSuccess = true;
@@ -537,11 +537,11 @@ namespace ApiSup.Responses
                         };
                         try
                         {
-                            Task<string> strs8 = null;
-                            await RetryOnFault(() => strs8 = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
-                            if (strs8 != null)
+                            Task<string> response = null;
+                            await RetryOnFault(() => response = this.adaptee.SpecificRequest(this.CreateUrlStringRequest(modelType)), 3);
+                            if (response != null)
                             {
-                                Target.KeyDetailsProperty = JsonConvert.DeserializeObject<List<KeyDetailsModel>>(strs8.Result);
+                                Target.KeyDetailsProperty = JsonConvert.DeserializeObject<List<KeyDetailsModel>>(response.Result);
                                 if (Target.KeyDetailsProperty != null)
                                 {
                                     callbackMessage6.JsonSuccess = true;
@@ -572,14 +572,14 @@ namespace ApiSup.Responses
             }
             ModelType modelType = ModelType.ActivateLicense;
             string str = Target.ApiStringFormat(modelType);
-            Task<string> strs = null;
+            Task<string> response = null;
             CallbackMessageActivation callbackMessageActivation = new CallbackMessageActivation();
             try
             {
-                await RetryOnFault(() => strs = this.adaptee.ActivateRequest(str, Target.CreateLicenseJson()), 3);
-                if (strs != null)
+                await RetryOnFault(() => response = this.adaptee.ActivateRequest(str, Target.CreateLicenseJson()), 3);
+                if (response != null)
                 {
-                    Target.KeyActivateStatusModel = JsonConvert.DeserializeObject<ActivationStatusModel>(strs.Result);
+                    Target.KeyActivateStatusModel = JsonConvert.DeserializeObject<ActivationStatusModel>(response.Result);
                     if (Target.KeyActivateStatusModel != null)
                     {
                         callbackMessageActivation.KeyActivateModel = Target.KeyActivateStatusModel;
@@ -601,20 +601,20 @@ namespace ApiSup.Responses
         {
             ModelType modelType = ModelType.InstallStats;
             string str = Target.ApiStringFormat(modelType);
-            Task<string> strs = null;
+            Task<string> response = null;
             CallbackMessage callbackMessage = new CallbackMessage();
             try
             {
-                await RetryOnFault(() => strs = this.adaptee.InstallStatsPost(str, model), 3);
+                await RetryOnFault(() => response = this.adaptee.InstallStatsPost(str, model), 3);
             }
             catch (Exception exception)
             {
                 Logger.Write(string.Concat("Exception model ", modelType.ToString(), " Exception message: ", exception.Message), false);
             }
             callback(callbackMessage);
-            if (strs != null && strs.Status == TaskStatus.RanToCompletion)
+            if (response != null && response.Status == TaskStatus.RanToCompletion)
             {
-                return strs.Result;
+                return response.Result;
             }
             return string.Empty;
         }
@@ -622,11 +622,11 @@ namespace ApiSup.Responses
         public override async Task<bool> RequestLicenseStatus(LicenseActivationUserParams licenseActivationUserParams, Action<CallbackLicenseStatus> callback)
         {
             base.RequestLicenseStatus(licenseActivationUserParams, callback);
-            CallbackLicenseStatus callbackLicenseStatu = new CallbackLicenseStatus();
+            CallbackLicenseStatus callbackLicenseStatus = new CallbackLicenseStatus();
             if (!this.CheckKeyFormat(licenseActivationUserParams.License))
             {
-                callback(callbackLicenseStatu);
-                return (!callbackLicenseStatu.JsonSuccess ? false : callbackLicenseStatu.KeyStatusExMessage.Status == KeyStatusEnumEx.KeyBadFormat);
+                callback(callbackLicenseStatus);
+                return (!callbackLicenseStatus.JsonSuccess ? false : callbackLicenseStatus.KeyStatusExMessage.Status == KeyStatusEnumEx.KeyBadFormat);
             }
             if (!this.IsOnline)
             {
@@ -637,23 +637,23 @@ namespace ApiSup.Responses
                 return false;
             }
             string str = this.CreateUrlStringRequest(ModelType.LicenseStatusPre);
-            Task<string> strs = null;
+            Task<string> response = null;
             try
             {
-                await RetryOnFault(() => strs = this.adaptee.SpecificRequest(str), 3);
-                if (strs != null)
+                await RetryOnFault(() => response = this.adaptee.SpecificRequest(str), 3);
+                if (response != null)
                 {
-                    Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(strs.Result);
-                    callbackLicenseStatu.KeyStatusExMessage = Target.KeyStatus;
-                    callbackLicenseStatu.JsonSuccess = true;
+                    Target.KeyStatus = JsonConvert.DeserializeObject<KeyStatusEx>(response.Result);
+                    callbackLicenseStatus.KeyStatusExMessage = Target.KeyStatus;
+                    callbackLicenseStatus.JsonSuccess = true;
                 }
             }
             catch (Exception exception)
             {
                 Logger.Write(string.Concat("Exception RequestLicenseStatus ", ModelType.LicenseStatusPre.ToString(), " Exception message: ", exception.Message), false);
             }
-            callback(callbackLicenseStatu);
-            return (!callbackLicenseStatu.JsonSuccess ? false : callbackLicenseStatu.KeyStatusExMessage.Status == KeyStatusEnumEx.KeyFree);
+            callback(callbackLicenseStatus);
+            return (!callbackLicenseStatus.JsonSuccess ? false : callbackLicenseStatus.KeyStatusExMessage.Status == KeyStatusEnumEx.KeyFree);
         }
 
         public static async Task<T> RetryOnFault<T>(Func<Task<T>> function, int maxTries)
